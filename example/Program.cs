@@ -21,11 +21,13 @@ static class Program
 
         WebCam cam = new WebCam(pictureBox.Handle, 320, 240);
         // Frames come on the driver's thread; BeginInvoke hands them on without waiting,
-        // since Stop waits for that thread.
+        // since Stop waits for that thread. The frame is shown as a 32-bit copy, since
+        // Mono draws 24-bit images into a window as nothing.
         cam.PtrDataReadyEvent += (sender, e) => pictureBox.BeginInvoke((Action)(() =>
         {
             Image old = pictureBox.Image;
-            pictureBox.Image = e.Image;
+            pictureBox.Image = new Bitmap(e.Image);
+            e.Image.Dispose();
             if (old != null) old.Dispose();
         }));
         form.Shown += (sender, e) => cam.Start();
