@@ -46,8 +46,13 @@ typedef struct {
     FrameCallback callback;
     uint8_t *buffer;
     size_t capacity;
-    struct timespec connectedAt;
 } CapWindow;
+
+/* A DIB row holds three bytes a pixel, padded to four bytes. */
+static int rowBytes(int width)
+{
+    return (width * 3 + 3) & ~3;
+}
 
 /* lpData is 32 bits wide, so the frame buffer must lie below 2 GiB. */
 static uint8_t *lowAlloc(size_t size)
@@ -64,7 +69,7 @@ static uint8_t *lowAlloc(size_t size)
 /* Renders the next frame and hands it to the callback; the caller holds the lock. */
 static void deliverFrame(CapWindow *w)
 {
-    int stride = (w->width * 3 + 3) & ~3;
+    int stride = rowBytes(w->width);
     size_t size = (size_t)stride * w->height;
     if (!w->callback) return;
     if (size > w->capacity) {
@@ -82,13 +87,10 @@ static void deliverFrame(CapWindow *w)
             *p++ = (uint8_t)w->count;
         }
     }
-    struct timespec now;
-    clock_gettime(CLOCK_MONOTONIC, &now);
     VIDEOHDR hdr = {0};
     hdr.lpData = (uint32_t)(uintptr_t)w->buffer;
     hdr.dwBufferLength = (uint32_t)w->capacity;
     hdr.dwBytesUsed = (uint32_t)size;
-    hdr.dwTimeCaptured = (uint32_t)((now.tv_sec - w->connectedAt.tv_sec) * 1000 + (now.tv_nsec - w->connectedAt.tv_nsec) / 1000000);
     w->count++;
     w->callback(w, &hdr);
 }
@@ -158,7 +160,6 @@ int SendMessage(void *hWnd, int32_t wMsg, uint64_t wParam, void *lParam)
     switch (wMsg) {
     case WM_CAP_DRIVER_CONNECT:
         w->connected = 1;
-        clock_gettime(CLOCK_MONOTONIC, &w->connectedAt);
         break;
     case WM_CAP_DRIVER_DISCONNECT:
         ok = w->connected;
@@ -175,7 +176,7 @@ int SendMessage(void *hWnd, int32_t wMsg, uint64_t wParam, void *lParam)
         h->biHeight = w->height;
         h->biPlanes = 1;
         h->biBitCount = 24;
-        h->biSizeImage = ((w->width * 3 + 3) & ~3) * w->height;
+        h->biSizeImage = rowBytes(w->width) * w->height;
         break;
     }
     case WM_CAP_SET_VIDEOFORMAT: {
