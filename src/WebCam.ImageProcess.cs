@@ -70,7 +70,7 @@ namespace Masslets
             /// Start the web cam
             /// </summary>
             /// <param name="type">The capture method, preview or single frame</param>
-            /// <returns>false if no capture driver is found, otherwise true</returns>
+            /// <returns>false if no capture driver is found or it does not connect, otherwise true</returns>
             public bool StartWebCam(GrabType type)
             {
                 if (mbStarted) return true;
@@ -155,13 +155,17 @@ namespace Masslets
                         // Diaplay our Picture
                         capPreview(lwndC, true);
                     }
-                    // Only set when the driver connects; the method still returns true when the
-                    // connection fails, so a caller cannot tell that case from success.
+                    // Only set when the driver connects.
                     mbStarted = true;
+                }
+                else
+                {
+                    // Nothing started, so the capture window is not kept.
+                    API32.DestroyWindow(lwndC);
                 }
                 // A second call while started returns early above, so a new grab type or window
                 // takes effect only after CloseWebcam.
-                return true;
+                return mbStarted;
             }
 
             /// <summary>
@@ -169,11 +173,11 @@ namespace Masslets
             /// </summary>
             public void CloseWebcam()
             {
-                // Disconnects the driver only; the capture window made in StartWebCam is not
-                // destroyed here.
+                // Disconnects the driver and destroys the capture window made in StartWebCam.
                 if (mbStarted)
                 {
                     capDriverDisconnect(lwndC);
+                    API32.DestroyWindow(lwndC);
                     mbStarted = false;
                 }
             }
@@ -242,9 +246,11 @@ namespace Masslets
                 API32.VIDEOHDR videoHeader = new API32.VIDEOHDR();
                 videoHeader = (API32.VIDEOHDR)Converters.GetStructure(lpVHdr, videoHeader);
                 Image img = Converters.dataToImage(mBitmapinfo.bmiHeader.biWidth, mBitmapinfo.bmiHeader.biHeight, videoHeader.lpData);
-                // Image subscribers receive the same Image object; byte subscribers get it encoded
-                // again as BMP, which costs an extra encode per frame only when someone listens.
-                if(null != mPtrListener)
+                // Image subscribers receive the same Image object and own it; byte subscribers get
+                // it encoded again as BMP, which costs an extra encode per frame only when someone
+                // listens.
+                bool bHanded = null != mPtrListener;
+                if(bHanded)
                 {
                     ImageEventArgs ea = new ImageEventArgs(img);
                     mPtrListener(this, ea);
@@ -255,17 +261,17 @@ namespace Masslets
                     MassletEventArgs ea1 = new MassletEventArgs(imgData);
                     mDataListener(this, ea1);
                 }
+                if(!bHanded) img.Dispose();
             }
            
             #endregion
 
             /// <summary>
-            /// Always starts in preview mode and returns true even when no capture driver is found.
+            /// Always starts in preview mode; returns false when no capture driver is found or connects.
             /// </summary>
             public override bool Start()
             {
-                StartWebCam(GrabType.tPreview);
-                return true;
+                return StartWebCam(GrabType.tPreview);
             }
 
             public override bool Stop()
@@ -429,6 +435,9 @@ namespace Masslets
             [DllImport("User32.dll")]
             public static extern bool SendMessage(IntPtr hWnd, Int32 wMsg, Int32 wParam, ref BITMAPINFO lParam);
 
+
+            [DllImport("User32.dll")]
+            public static extern bool DestroyWindow(IntPtr hWnd);
 
             [DllImport("User32.dll")]
             public static extern Int32 SetWindowPos(IntPtr hWnd, Int32 hWndInsertAfter, Int32 x, Int32 y, Int32 cx, Int32 cy, Int32 wFlags);

@@ -3,7 +3,8 @@
  * that WebCam makes, for running the library under Mono where there is no webcam and no
  * Windows. It is not a driver: nothing is drawn into the host window. Each capture window
  * delivers computed 24-bit bottom-up frames to its frame callback: B = x, G = y (top line
- * y = 0), R = the window's frame count, each mod 256.
+ * y = 0), R = the window's frame count, each mod 256. IsWindow, which WebCam does not call,
+ * lets the tests see that a capture window was destroyed.
  */
 #define _GNU_SOURCE
 #include <pthread.h>
@@ -37,7 +38,8 @@ typedef struct {
 
 typedef void (*FrameCallback)(void *hwnd, VIDEOHDR *hdr);
 
-typedef struct {
+typedef struct CapWindow {
+    struct CapWindow *next;
     pthread_mutex_t lock;
     pthread_cond_t wake;
     pthread_t thread;
@@ -47,6 +49,10 @@ typedef struct {
     uint8_t *buffer;
     size_t capacity;
 } CapWindow;
+
+/* Every capture window not yet destroyed. */
+static CapWindow *windows;
+static pthread_mutex_t windowsLock = PTHREAD_MUTEX_INITIALIZER;
 
 /* A DIB row holds three bytes a pixel, padded to four bytes. */
 static int rowBytes(int width)
@@ -144,7 +150,45 @@ void *capCreateCaptureWindowA(const char *lpszWindowName, int32_t dwStyle, int32
     w->rate = 66;
     w->winWidth = nWidth;
     w->winHeight = nHeight;
+    pthread_mutex_lock(&windowsLock);
+    w->next = windows;
+    windows = w;
+    pthread_mutex_unlock(&windowsLock);
     return w;
+}
+
+/* Unlinks the window from the list of live windows; 0 when it is not there. */
+static int unlinkWindow(CapWindow *w)
+{
+    pthread_mutex_lock(&windowsLock);
+    CapWindow **p = &windows;
+    while (*p && *p != w) p = &(*p)->next;
+    int found = *p != NULL;
+    if (found) *p = w->next;
+    pthread_mutex_unlock(&windowsLock);
+    return found;
+}
+
+int IsWindow(void *hWnd)
+{
+    pthread_mutex_lock(&windowsLock);
+    CapWindow *w = windows;
+    while (w && w != hWnd) w = w->next;
+    pthread_mutex_unlock(&windowsLock);
+    return w != NULL;
+}
+
+/* Ends the window's preview and frees it with its frame buffer. */
+int DestroyWindow(void *hWnd)
+{
+    CapWindow *w = hWnd;
+    if (!w || !unlinkWindow(w)) return 0;
+    stopPreview(w);
+    if (w->buffer) munmap(w->buffer, w->capacity);
+    pthread_mutex_destroy(&w->lock);
+    pthread_cond_destroy(&w->wake);
+    free(w);
+    return 1;
 }
 
 /* wParam arrives as 16, 32 or 64 bits depending on the overload; only its low 16 bits are

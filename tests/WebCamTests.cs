@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Masslets;
 using Masslets.ImageProcess;
@@ -37,6 +40,14 @@ public class WebCamTests
         {
             Assert.True(SpinWait.SpinUntil(() => Count >= n, 10000), "frames did not come");
         }
+    }
+
+    [DllImport("libvfw.so")]
+    static extern bool IsWindow(IntPtr hWnd);
+
+    static IntPtr CaptureWindow(WebCam cam)
+    {
+        return (IntPtr)typeof(WebCam).GetField("lwndC", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cam);
     }
 
     static void AssertPixel(int r, int g, int b, Bitmap img, int x, int y)
@@ -144,7 +155,10 @@ public class WebCamTests
         Assert.Equal(2, kept.Bytes.Count);
         Assert.Single(removed.Images);
         Assert.Single(removed.Bytes);
+        IntPtr window = CaptureWindow(cam);
+        Assert.True(IsWindow(window));
         cam.Stop();
+        Assert.False(IsWindow(window));
 
         cam.Start();
         kept.WaitFor(5);
