@@ -157,32 +157,33 @@ void *capCreateCaptureWindowA(const char *lpszWindowName, int32_t dwStyle, int32
     return w;
 }
 
-/* Unlinks the window from the list of live windows; 0 when it is not there. */
-static int unlinkWindow(CapWindow *w)
+/* The link that points at the window, or the list's end when it is not live; the caller holds
+ * windowsLock. */
+static CapWindow **findWindow(void *hWnd)
 {
-    pthread_mutex_lock(&windowsLock);
     CapWindow **p = &windows;
-    while (*p && *p != w) p = &(*p)->next;
-    int found = *p != NULL;
-    if (found) *p = w->next;
-    pthread_mutex_unlock(&windowsLock);
-    return found;
+    while (*p && *p != hWnd) p = &(*p)->next;
+    return p;
 }
 
 int IsWindow(void *hWnd)
 {
     pthread_mutex_lock(&windowsLock);
-    CapWindow *w = windows;
-    while (w && w != hWnd) w = w->next;
+    int found = *findWindow(hWnd) != NULL;
     pthread_mutex_unlock(&windowsLock);
-    return w != NULL;
+    return found;
 }
 
-/* Ends the window's preview and frees it with its frame buffer. */
+/* Unlinks the window, ends its preview and frees it with its frame buffer. */
 int DestroyWindow(void *hWnd)
 {
     CapWindow *w = hWnd;
-    if (!w || !unlinkWindow(w)) return 0;
+    pthread_mutex_lock(&windowsLock);
+    CapWindow **p = findWindow(w);
+    int found = *p != NULL;
+    if (found) *p = w->next;
+    pthread_mutex_unlock(&windowsLock);
+    if (!found) return 0;
     stopPreview(w);
     if (w->buffer) munmap(w->buffer, w->capacity);
     pthread_mutex_destroy(&w->lock);
