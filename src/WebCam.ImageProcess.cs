@@ -85,11 +85,11 @@ namespace Masslets
                 {
                     // A frame grab uses a hidden window with no parent; only preview is made a
                     // visible child of mControlPtr.
-                    lwndC = API32.capCreateCaptureWindowA(cDevName, (int)(0), 0, 0, mWidth, mHeight, IntPtr.Zero, 0);
+                    lwndC = API32.capCreateCaptureWindowA(cDevName, 0, 0, 0, mWidth, mHeight, IntPtr.Zero, 0);
                 }
                 else if(type == GrabType.tPreview)
                 {
-                    lwndC = API32.capCreateCaptureWindowA(cDevName, (int)(API32.WS_VISIBLE | API32.WS_CHILD), 0, 0, mWidth, mHeight, mControlPtr, 0);
+                    lwndC = API32.capCreateCaptureWindowA(cDevName, API32.WS_VISIBLE | API32.WS_CHILD, 0, 0, mWidth, mHeight, mControlPtr, 0);
                 }
             
                 //connect to video source
@@ -193,46 +193,46 @@ namespace Masslets
             #region 上层接口
             private bool capDriverConnect(IntPtr lwnd, short i)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_DRIVER_CONNECT, i, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_DRIVER_CONNECT, i, 0);
             }
 
             private bool capDriverDisconnect(IntPtr lwnd)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_DRIVER_DISCONNECT, 0, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_DRIVER_DISCONNECT, 0, 0);
             }
 
             private bool capPreview(IntPtr lwnd, bool f)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_SET_PREVIEW, f, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_SET_PREVIEW, f, 0);
             }
 
             private bool capPreviewRate(IntPtr lwnd, short wMS)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_SET_PREVIEWRATE, wMS, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_SET_PREVIEWRATE, wMS, 0);
             }
 
             private bool capPreviewScale(IntPtr lwnd, bool f)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_SET_SCALE, f, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_SET_SCALE, f, 0);
             }
 
             private bool capGrabFrame(IntPtr lwnd)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_GRAB_FRAME, 0, 0);
+                return API32.SendMessage(lwnd, API32.WM_CAP_GRAB_FRAME, 0, 0);
             }
 
             private bool capSetCallbackOnFrame(IntPtr lwnd, API32.FrameEventHandler lpProc)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_SET_CALLBACK_FRAME, 0, lpProc);
+                return API32.SendMessage(lwnd, API32.WM_CAP_SET_CALLBACK_FRAME, 0, lpProc);
             }
 
             private bool capGetVideoFormat(IntPtr lwnd, ref API32.BITMAPINFO BmpFormat, int CapFormatSize)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_GET_VIDEOFORMAT, CapFormatSize, ref BmpFormat);
+                return API32.SendMessage(lwnd, API32.WM_CAP_GET_VIDEOFORMAT, CapFormatSize, ref BmpFormat);
             }
             private bool capSetVideoFormat(IntPtr lwnd, ref API32.BITMAPINFO BmpFormat, int CapFormatSize)
             {
-                return (bool)API32.SendMessage(lwnd, API32.WM_CAP_SET_VIDEOFORMAT, CapFormatSize, ref BmpFormat);
+                return API32.SendMessage(lwnd, API32.WM_CAP_SET_VIDEOFORMAT, CapFormatSize, ref BmpFormat);
             }
             #endregion
 
