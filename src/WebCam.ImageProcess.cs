@@ -252,14 +252,12 @@ namespace Masslets
                 bool bHanded = null != mPtrListener;
                 if(bHanded)
                 {
-                    ImageEventArgs ea = new ImageEventArgs(img);
-                    mPtrListener(this, ea);
+                    mPtrListener(this, new ImageEventArgs(img));
                 }
                 if(null != mDataListener)
                 {
                     byte[] imgData = Converters.imageToByteArray(img, System.Drawing.Imaging.ImageFormat.Bmp);
-                    MassletEventArgs ea1 = new MassletEventArgs(imgData);
-                    mDataListener(this, ea1);
+                    mDataListener(this, new MassletEventArgs(imgData));
                 }
                 if(!bHanded) img.Dispose();
             }
